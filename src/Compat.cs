@@ -40,10 +40,10 @@ namespace WarfareAnimationCompat
 			{
 				// Both the plugin lookup and GetType with throwOnError true throw when something
 				// is missing, which sends control to the catch.
-				Type rac = Chainloader.PluginInfos["Tellarix.Warfare"].Instance.GetType().Assembly.GetType("KG_Managers.AnimationReplaceManager", true);
-				controllers = AccessTools.Field(rac, "Controllers").GetValue(null) as IDictionary;
-				vanillaField = AccessTools.Field(rac, "VanillaController");
-				MethodBase replace = AccessTools.Method(rac, "ReplacePlayerRAC", new[] { typeof(Animator), typeof(RuntimeAnimatorController) });
+				Type manager = Chainloader.PluginInfos["Tellarix.Warfare"].Instance.GetType().Assembly.GetType("KG_Managers.AnimationReplaceManager", true);
+				controllers = AccessTools.Field(manager, "Controllers").GetValue(null) as IDictionary;
+				vanillaField = AccessTools.Field(manager, "VanillaController");
+				MethodBase replace = AccessTools.Method(manager, "ReplacePlayerRAC", new[] { typeof(Animator), typeof(RuntimeAnimatorController) });
 				Type sync = AccessTools.TypeByName("ZSyncAnimation");
 				animatorField = AccessTools.Field(sync, "m_animator");
 				MethodBase trigger = AccessTools.Method(sync, "RPC_SetTrigger");
