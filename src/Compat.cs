@@ -2,7 +2,7 @@
  * Keeps character animation controllers from other mods from being lost when Warfare swaps in its
  * own controller. Awake finds Warfare's controller table, its vanilla controller and the game's
  * animator field by reflection, then patches two methods. BeforeReplace records the controller
- * that Warfare is about to replace. BeforeTriggerActual puts that recorded controller back before
+ * that Warfare is about to replace. BeforeTrigger puts that recorded controller back before
  * any trigger name that Warfare's table lacks. The two prefixes share the leases table, keyed by
  * Animator, and each capture is used for at most one restore.
  */
@@ -57,7 +57,7 @@ namespace WarfareAnimationCompat
 				harmony.Patch(replace, prefix: new HarmonyMethod(typeof(Compat), nameof(BeforeReplace)));
 				// Runs ahead of Warfare's and SpearCombo's prefixes on the same method, so the
 				// restored controller is in place before they act.
-				harmony.Patch(trigger, prefix: new HarmonyMethod(typeof(Compat), nameof(BeforeTriggerActual)) { priority = Priority.VeryHigh, before = new[] { "Tellarix.Warfare", "ixtavio.combospear" } });
+				harmony.Patch(trigger, prefix: new HarmonyMethod(typeof(Compat), nameof(BeforeTrigger)) { priority = Priority.VeryHigh, before = new[] { "Tellarix.Warfare", "ixtavio.combospear" } });
 				Logger.LogInfo("Warfare Animation Compat 1.0.0 loaded.");
 			}
 			catch (Exception e) { harmony?.UnpatchSelf(); Logger.LogError(e); }
@@ -88,7 +88,7 @@ namespace WarfareAnimationCompat
 			catch (Exception e) { Warn(e); }
 		}
 
-		public static void BeforeTriggerActual(object __instance, string name)
+		public static void BeforeTrigger(object __instance, string name)
 		{
 			try
 			{
